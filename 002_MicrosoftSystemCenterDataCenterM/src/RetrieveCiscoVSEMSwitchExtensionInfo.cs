@@ -9,7 +9,7 @@ namespace Microsoft.SystemCenter.DataCenterManager.VSEM.Calranex
     /// <summary>
     /// Retrieve Virtual System Manager Information
     /// </summary>
-    [Cmdlet(VerbsCommon.Retrieve, "Cisco.VSEMSwitchExtensionInfo")]
+    [Cmdlet("Retrieve", "Cisco.VSEMSwitchExtensionInfo")]
     [ManagedName("DataCenterManager.VSEM.RetrieveVSEMSwitchExtensionInfo")]
     [OutputType(typeof(VSEMSwitchExtensionInfo))]
     public class RetrieveCiscoVSEMSwitchExtensionInfo : Cmdlet

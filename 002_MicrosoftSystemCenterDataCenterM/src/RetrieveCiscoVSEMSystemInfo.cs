@@ -8,7 +8,7 @@ namespace Microsoft.SystemCenter.DataCenterManager.VSEM.Calranex
     /// <summary>
     /// Retrieve Virtual System Manager Information
     /// </summary>
-    [Cmdlet(VerbsCommon.Retrieve, "Cisco.VSEMSystemInfo")]
+    [Cmdlet("Retrieve", "Cisco.VSEMSystemInfo")]
     [ManagedName("DataCenterManager.VSEM.RetrieveVSEMSystemInfo")]
     [OutputType(typeof(VSEMSystemInfo))]
     public class RetrieveCiscoVSEMSystemInfo : Cmdlet
@@ -33,7 +33,7 @@ namespace Microsoft.SystemCenter.DataCenterManager.VSEM.Calranex
             // Throws from the adapter if the id is not a GUID or the version string is malformed.
             VSEMSystemInfo systemInfo = ClassAdapter.adapt(info);
             WriteVerbose("SystemInfo: " + systemInfo);
-            DebugLog.LogValues(conn, "System Info Provider Output", systemInfo);
+            DebugLog.LogValues(conn, "System Info Provider Output", new VSEMSystemInfo[] { systemInfo });
 
             WriteObject(systemInfo);
 
