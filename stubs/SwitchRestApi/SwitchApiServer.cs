@@ -67,7 +67,9 @@ namespace SwitchRestApi
                 response.StatusCode = status;
                 if (status == 401)
                 {
+                    // The client asks again with its credentials, on a new connection.
                     response.AddHeader("WWW-Authenticate", "Basic realm=\"switch\"");
+                    response.KeepAlive = false;
                 }
                 byte[] bytes = Encoding.UTF8.GetBytes(body);
                 response.ContentType = "application/xml";
@@ -77,13 +79,6 @@ namespace SwitchRestApi
 
         (int, string) Handle(HttpListenerRequest request)
         {
-            // The body is read first, even when refused: the client sends it again after the
-            // Basic challenge on the same connection.
-            string body;
-            using (var reader = new StreamReader(request.InputStream, request.ContentEncoding))
-            {
-                body = reader.ReadToEnd();
-            }
             if (request.Headers["Authorization"] != expectedAuthorization)
             {
                 return (401, "Unauthorized");
@@ -94,7 +89,8 @@ namespace SwitchRestApi
                 case "GET":
                     return documents.TryGetValue(resource, out XDocument document) ? (200, document.ToString()) : (404, "Not found");
                 case "POST":
-                    using (JsonDocument json = JsonDocument.Parse(body))
+                    using (var reader = new StreamReader(request.InputStream, request.ContentEncoding))
+                    using (JsonDocument json = JsonDocument.Parse(reader.ReadToEnd()))
                     {
                         if (resource == VmNetworks)
                         {
