@@ -39,6 +39,13 @@ $network = New-Cisco.VSEMVmNetwork -Connection $connection -VMNetworkName "VMNet
 Show "New-Cisco.VSEMVmNetwork VMNet-App" $network
 Show "  its definition" $network.VMNetworkDefinition
 
+$existing = @(Retrieve-Cisco.VSEMVmNetwork -Connection $connection)[0]
+$added = Add-Cisco.VSEMVmNetworkDefinition -Connection $connection -Name "$($existing.Name)-Segment-2" -VMNetworkId $existing.Id `
+    -FabricNetworkDefinitionId $fabric.Id -MaxNumberOfPorts 1000 -IPPool @($staticPool)
+Show "Add-Cisco.VSEMVmNetworkDefinition to $($existing.Name)" $added
+Show "Retrieve-Cisco.VSEMVmNetwork -ID $($existing.Id), its definitions" `
+    (Retrieve-Cisco.VSEMVmNetwork -Connection $connection -ID $existing.Id).VMNetworkDefinition
+
 Remove-Cisco.VSEMVmNetworkDefinition -Connection $connection -VMNetworkDefinitionId $network.VMNetworkDefinition[0].Id
 Show "Remove-Cisco.VSEMVmNetworkDefinition Segment-App, then Retrieve-Cisco.VSEMVmNetworkDefinition" `
     (Retrieve-Cisco.VSEMVmNetworkDefinition -Connection $connection | Select-Object Name, Id, VMNetworkId)

@@ -193,6 +193,36 @@ namespace Tests
         }
 
         [Fact]
+        public void AddVmNetworkDefinitionPostsASegmentUnderTheNetwork()
+        {
+            CiscoConnection connection = Open();
+            VSEMIPAddressPool[] pools = Get<VSEMIPAddressPool>("Retrieve-Cisco.VSEMIPAddressPool", ("Connection", connection));
+
+            VSEMVmNetworkDefinition added = Get<VSEMVmNetworkDefinition>("Add-Cisco.VSEMVmNetworkDefinition", ("Connection", connection),
+                ("Name", "Segment-Web-2"), ("VMNetworkId", Guid.Parse(VmNetWebId)), ("FabricNetworkDefinitionId", Guid.Parse(PoolWebId)),
+                ("MaxNumberOfPorts", 1000L), ("IPPool", pools)).Single();
+
+            Assert.Equal(Guid.Parse(VmNetWebId), added.VMNetworkId);
+            Assert.Equal(Guid.Parse(PoolWebId), added.FabricNetworkDefinitionId);
+            Assert.Equal(1000, added.MaxNumberOfPorts);
+            Assert.Equal("Pool-Static", added.IPAddressPools.Single().Name);
+            VSEMVmNetwork network = Get<VSEMVmNetwork>("Retrieve-Cisco.VSEMVmNetwork", ("Connection", connection), ("ID", Guid.Parse(VmNetWebId))).Single();
+            Assert.Equal(new[] { "Segment-Web", "Segment-Web-2" }, network.VMNetworkDefinition.Select(d => d.Name));
+        }
+
+        [Fact]
+        public void AddVmNetworkDefinitionToAnUnknownNetworkThrowsBeforePosting()
+        {
+            CiscoConnection connection = Open();
+
+            var ex = Fails<VSEMArgumentException>("Add-Cisco.VSEMVmNetworkDefinition", ("Connection", connection), ("Name", "Segment-X"),
+                ("VMNetworkId", Guid.NewGuid()), ("FabricNetworkDefinitionId", Guid.Parse(PoolWebId)));
+
+            Assert.Equal("Unrecognized id is passed", ex.Message);
+            Assert.Equal(2, Run("Retrieve-Cisco.VSEMVmNetworkDefinition", ("Connection", connection)).Count);
+        }
+
+        [Fact]
         public void RemoveDeletesTheSegmentByName()
         {
             CiscoConnection connection = Open();

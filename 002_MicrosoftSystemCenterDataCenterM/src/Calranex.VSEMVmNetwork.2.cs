@@ -90,18 +90,7 @@ namespace Microsoft.SystemCenter.DataCenterManager.VSEM.Calranex
             List<string> VMNetworkConfigParams = new List<string>();
             VMNetworkConfigParams.Add(String.Format(Utils.JSONKeyValueFormat, "name", VMNetworkName));
             VMNetworkConfigParams.Add(String.Format(Utils.JSONKeyValueFormat, "networkSegment", VMNetworkDefinitionName));
-            // The fabric definition is looked up by Id only to send its name.
-            var fabricNetworkDefinition = RetrieveCiscoVSEMFabricNetworkDefinition.getNetworkDefinitions(connection).Where(
-                                            fnd =>
-                                                fnd.Id == FabricNetworkDefinitionId
-                                            ).FirstOrDefault();
-
-            // When the Id matches no fabric definition, the networkSegmentPool key is left out and
-            // the request is still sent.
-            if (fabricNetworkDefinition != null)
-            {
-                VMNetworkConfigParams.Add(String.Format(Utils.JSONKeyValueFormat, "networkSegmentPool", fabricNetworkDefinition.Name));
-            }
+            addNetworkSegmentPool(connection, FabricNetworkDefinitionId, VMNetworkConfigParams);
 
             // This value is accepted but never sent; it only produces a verbose message.
             if (MaxNumberOfPorts != null)
@@ -109,34 +98,7 @@ namespace Microsoft.SystemCenter.DataCenterManager.VSEM.Calranex
                 WriteVerbose("MaxNumberOfPorts parameter is ignored.");
             }
 
-            // A non-null pool array must contain at least one IPv4 pool, otherwise the command
-            // throws before posting. This includes an empty array. Only the first IPv4 pool is
-            // sent; the other pools are not used.
-            if (IPPool != null)
-            {
-                var ipPool = IPPool.Where(ipp => ipp.AddressFamily == AddressFamily.IPv4).FirstOrDefault();
-                if (ipPool != null)
-                {
-                    List<string> IPPoolConfig = new List<string>();
-                    IPPoolConfig.Add(String.Format(Utils.JSONKeyValueFormat, "name", ipPool.Name));
-                    IPPoolConfig.Add(String.Format(Utils.JSONKeyValueFormat, "description", ipPool.Description));
-                    IPPoolConfig.Add(String.Format(Utils.JSONKeyValueFormat, "addressFamily", ipPool.AddressFamily.ToString()));
-                    IPPoolConfig.Add(String.Format(Utils.JSONKeyValueFormat, "addressRangeStart", ipPool.AddressRangeStart));
-                    IPPoolConfig.Add(String.Format(Utils.JSONKeyValueFormat, "addressRangeEnd", ipPool.AddressRangeEnd));
-                    IPPoolConfig.Add(String.Format(Utils.JSONKeyValueFormat, "ipAddressSubnet", ipPool.IPAddressSubnet));
-                    IPPoolConfig.Add(String.Format(Utils.JSONKeyValueFormat, "ipAddressSubnet", ipPool.IPAddressSubnet));
-
-                    // The doubled braces produce literal braces. For example, with the pool
-                    // entries a and b this gives "ipV4Pool": {a,b}, a nested object inside the
-                    // outer body.
-                    string formatPool = "\"{0}\": {{{1}}}";
-                    VMNetworkConfigParams.Add(String.Format(formatPool, "ipV4Pool", String.Join(",", IPPoolConfig)));
-                }
-                else
-                {
-                    throw new VSEMArgumentException("Could not find any IPPool V4");
-                }
-            }
+            addIPv4Pool(IPPool, VMNetworkConfigParams);
 
             // Wraps all fragments in one object. With three entries x, y and z the body is
             // {x,y,z}.
@@ -167,6 +129,62 @@ namespace Microsoft.SystemCenter.DataCenterManager.VSEM.Calranex
             // Written after the output object, so this entry is skipped when any step above
             // throws.
             DebugLog.Log(connection, "NewCiscoVSEMVMNetwork>");
+        }
+
+        /// <summary>
+        /// Adds the "networkSegmentPool" entry, the name of the fabric definition with this Id.
+        /// The Add cmdlet of VSEMVmNetworkDefinition sends it too.
+        /// </summary>
+        internal static void addNetworkSegmentPool(CiscoConnection connection, Guid FabricNetworkDefinitionId, List<string> VMNetworkConfigParams)
+        {
+            // The fabric definition is looked up by Id only to send its name.
+            var fabricNetworkDefinition = RetrieveCiscoVSEMFabricNetworkDefinition.getNetworkDefinitions(connection).Where(
+                                            fnd =>
+                                                fnd.Id == FabricNetworkDefinitionId
+                                            ).FirstOrDefault();
+
+            // When the Id matches no fabric definition, the networkSegmentPool key is left out and
+            // the request is still sent.
+            if (fabricNetworkDefinition != null)
+            {
+                VMNetworkConfigParams.Add(String.Format(Utils.JSONKeyValueFormat, "networkSegmentPool", fabricNetworkDefinition.Name));
+            }
+        }
+
+        /// <summary>
+        /// Adds the "ipV4Pool" entry built from the given pools. The Add cmdlet of
+        /// VSEMVmNetworkDefinition sends it too.
+        /// </summary>
+        internal static void addIPv4Pool(VSEMIPAddressPool[] IPPool, List<string> VMNetworkConfigParams)
+        {
+            // A non-null pool array must contain at least one IPv4 pool, otherwise the command
+            // throws before posting. This includes an empty array. Only the first IPv4 pool is
+            // sent; the other pools are not used.
+            if (IPPool != null)
+            {
+                var ipPool = IPPool.Where(ipp => ipp.AddressFamily == AddressFamily.IPv4).FirstOrDefault();
+                if (ipPool != null)
+                {
+                    List<string> IPPoolConfig = new List<string>();
+                    IPPoolConfig.Add(String.Format(Utils.JSONKeyValueFormat, "name", ipPool.Name));
+                    IPPoolConfig.Add(String.Format(Utils.JSONKeyValueFormat, "description", ipPool.Description));
+                    IPPoolConfig.Add(String.Format(Utils.JSONKeyValueFormat, "addressFamily", ipPool.AddressFamily.ToString()));
+                    IPPoolConfig.Add(String.Format(Utils.JSONKeyValueFormat, "addressRangeStart", ipPool.AddressRangeStart));
+                    IPPoolConfig.Add(String.Format(Utils.JSONKeyValueFormat, "addressRangeEnd", ipPool.AddressRangeEnd));
+                    IPPoolConfig.Add(String.Format(Utils.JSONKeyValueFormat, "ipAddressSubnet", ipPool.IPAddressSubnet));
+                    IPPoolConfig.Add(String.Format(Utils.JSONKeyValueFormat, "ipAddressSubnet", ipPool.IPAddressSubnet));
+
+                    // The doubled braces produce literal braces. For example, with the pool
+                    // entries a and b this gives "ipV4Pool": {a,b}, a nested object inside the
+                    // outer body.
+                    string formatPool = "\"{0}\": {{{1}}}";
+                    VMNetworkConfigParams.Add(String.Format(formatPool, "ipV4Pool", String.Join(",", IPPoolConfig)));
+                }
+                else
+                {
+                    throw new VSEMArgumentException("Could not find any IPPool V4");
+                }
+            }
         }
     }
 }

@@ -2,6 +2,8 @@ using Microsoft.SystemCenter.DataCenterManager;
 using System;
 using System.Management.Automation;
 using System.Management.Instrumentation;
+using System.Collections.Generic;
+using System.Linq;
 
 
 namespace Microsoft.SystemCenter.DataCenterManager.VSEM.Calranex
@@ -59,5 +61,49 @@ namespace Microsoft.SystemCenter.DataCenterManager.VSEM.Calranex
         /// </summary>
         [Parameter(Mandatory = false)]
         public VSEMIPAddressPool[] IPPool;
+
+        /// <summary>
+        /// Overloaded ProcessRecord method that does the actual work of the Cmdlet
+        /// </summary>
+        protected override void ProcessRecord()
+        {
+            WriteVerbose("<AddCiscoVSEMVMNetworkDefinition ");
+            CiscoConnection connection = Utils.checkConnection(Connection);
+
+            DebugLog.Log(connection, "<AddCiscoVSEMVMNetworkDefinition");
+
+            // The VM network is looked up by Id only to send its name. An unknown Id fails here,
+            // before anything is posted.
+            var vmNetwork = RetrieveCiscoVSEMVmNetwork.getVMNetworks(connection)
+                                .Where(vmn => (vmn.Id == VMNetworkId)).FirstOrDefault();
+            if (vmNetwork == null)
+                throw new VSEMArgumentException(Messages.UnrecognizedId);
+
+            // The body is built as NewCiscoVSEMVMNetwork builds it, with the segment's own fields.
+            List<string> VMNetworkConfigParams = new List<string>();
+            VMNetworkConfigParams.Add(String.Format(Utils.JSONKeyValueFormat, "name", Name));
+            VMNetworkConfigParams.Add(String.Format(Utils.JSONKeyValueFormat, "vmNetwork", vmNetwork.Name));
+            NewCiscoVSEMVMNetwork.addNetworkSegmentPool(connection, FabricNetworkDefinitionId, VMNetworkConfigParams);
+            if (MaxNumberOfPorts != null)
+                VMNetworkConfigParams.Add(String.Format(Utils.JSONKeyValueFormat, "maxNumberOfPorts", MaxNumberOfPorts));
+            NewCiscoVSEMVMNetwork.addIPv4Pool(IPPool, VMNetworkConfigParams);
+
+            string VMNetworkDefinitionJSON = String.Format("{{{0}}}", String.Join(",", VMNetworkConfigParams));
+            WriteVerbose("POST JSON:" + VMNetworkDefinitionJSON);
+            var result = connection.PostJSONResource(ApiCall.VM_NETWORK_DEFINITION, VMNetworkDefinitionJSON);
+
+            // Only status 200 counts as success, as for a new VM network.
+            if (result.Item1 != System.Net.HttpStatusCode.OK)
+                throw new VSEMInvalidOperationException(result.Item2);
+
+            // Read back by name, since the POST result is not parsed for an Id.
+            var newNetworkDefinition = RetrieveCiscoVSEMVmNetworkDefinition.getNetworkDefinitions(connection)
+                                        .Where(vmnd => (vmnd.Name == Name)).FirstOrDefault();
+            if (newNetworkDefinition == null)
+                throw new VSEMInvalidOperationException("Could not retrieve " + Name);
+
+            WriteObject(newNetworkDefinition);
+            DebugLog.Log(connection, "AddCiscoVSEMVMNetworkDefinition>");
+        }
     }
 }
