@@ -180,7 +180,7 @@ function Add-FeatureTo($State, $Feature, $Where) {
 
 function Set-FeatureOf($State, $Feature, $Where) {
     $owner, $key = Find-FeatureOwner $State @Where
-    $stored = $owner[$key] | Where-Object { $_.InstanceId -eq $Feature.InstanceId }
+    $stored = if ($owner) { $owner[$key] | Where-Object { $_.InstanceId -eq $Feature.InstanceId } }
     if (-not $stored) {
         Write-Error "Feature instance '$($Feature.InstanceId)' is not applied there."
         return
