@@ -191,9 +191,23 @@ namespace Tests
             proxy.SetVnicPortPodState("00000000--00000000", "", "", "", "data", out int state);
             proxy.SetVnicPortPodConfig("00000000--00000000", "", "", "", "data", out int config);
             proxy.SetVnicVlanPortProperty("00000000--00000000", 0, 1, 10, 0, 0, 0, 0, out int vlan);
+            proxy.SetPortSpeedDuplex("No Such Adapter", 6, out int speed);
 
-            Assert.Equal(new[] { -1, -1, -1, -1 }, new[] { pnic, state, config, vlan });
+            Assert.Equal(new[] { -1, -1, -1, -1, -1 }, new[] { pnic, state, config, vlan, speed });
             Assert.Empty(SwitchFeatures("ExternalPortFeatures"));
+        }
+
+        [Fact]
+        public void FeatureChangesTheHostRefusesFail()
+        {
+            proxy.SetVnicVlanPortProperty(VmAdapter, 0, 1, 10, 0, 0, 0, 0, out int running);
+            File.WriteAllText(statePath, File.ReadAllText(statePath).Replace("\"VMName\": \"vm1\",", "\"VMName\": \"vm1\", \"VMState\": \"Saved\","));
+
+            proxy.SetVnicVlanPortProperty(VmAdapter, 0, 1, 20, 0, 0, 0, 0, out int update);
+            proxy.SetVnicPortPodState(VmAdapter, "", "", "", "data", out int add);
+
+            Assert.Equal(new[] { 0, -1, -1 }, new[] { running, update, add });
+            Assert.Equal("10", VmAdapterFeatures().Single().GetProperty("SettingData").GetProperty("AccessVlanId").GetString());
         }
 
         [Fact]

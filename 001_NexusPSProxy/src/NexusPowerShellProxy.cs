@@ -56,7 +56,7 @@ namespace NexusPSProxy
         /// </summary>
         PSObject GetPNicObject(string pNicDescription)
         {
-            PowerShell ps = PowerShell.Create();
+            using PowerShell ps = PowerShell.Create();
             ps.AddCommand("Get-NetAdapter");
 
             foreach (PSObject obj in ps.Invoke()) {
@@ -77,7 +77,7 @@ namespace NexusPSProxy
         /// </summary>
         PSObject GetVNicObject(string guid)
         {
-            PowerShell ps = PowerShell.Create();
+            using PowerShell ps = PowerShell.Create();
 
             ps.AddCommand("Get-VMNetworkAdapter");
             ps.AddParameter("All");
@@ -101,7 +101,7 @@ namespace NexusPSProxy
         /// </summary>
         int IsPnicPortFeatureObjectPresent(string featureId, string switchName, string netCfgInstanceId)
         {
-            PowerShell ps = PowerShell.Create();
+            using PowerShell ps = PowerShell.Create();
             string script;
             int retVal = 0;
             PSObject obj;
@@ -140,7 +140,7 @@ namespace NexusPSProxy
         {
             Collection<PSObject> psObjColl;
 
-            PowerShell ps = PowerShell.Create();
+            using PowerShell ps = PowerShell.Create();
             ps.AddCommand("Get-VMSwitchExtensionPortFeature");
             ps.AddParameter("FeatureId", featureId);
             ps.AddParameter("VMNetworkAdapter", vNicObject);
@@ -158,7 +158,7 @@ namespace NexusPSProxy
         string GetN1kSwitchName()
         {
 
-            PowerShell ps = PowerShell.Create();
+            using PowerShell ps = PowerShell.Create();
             string requiredSwitchName = "Calranex Nexus 1000V Series Switch";
             string retVal = "";
             string script;
@@ -188,7 +188,7 @@ namespace NexusPSProxy
         {
             Collection<PSObject> psObjColl;
 
-            PowerShell ps = PowerShell.Create();
+            using PowerShell ps = PowerShell.Create();
             ps.AddCommand("Get-VMSwitchExtensionSwitchFeature");
             ps.AddParameter("FeatureId", featureId);
             ps.AddParameter("SwitchName", switchName);
@@ -210,7 +210,7 @@ namespace NexusPSProxy
 
             try {
 
-                PowerShell ps = PowerShell.Create();
+                using PowerShell ps = PowerShell.Create();
                 string script;
 
                 script = "$valid = 0 \r\n" +
@@ -252,7 +252,7 @@ namespace NexusPSProxy
 
             try {
 
-                PowerShell ps = PowerShell.Create();
+                using PowerShell ps = PowerShell.Create();
                 string script;
 
                 script = "Set-NetAdapterAdvancedProperty -InterfaceDescription \"" + EscapeScriptString(ifDescription) +
@@ -293,7 +293,7 @@ namespace NexusPSProxy
 
             try {
 
-                PowerShell ps = PowerShell.Create();
+                using PowerShell ps = PowerShell.Create();
                 ps.AddCommand("Set-NetAdapterAdvancedProperty");
                 ps.AddParameter("RegistryValue", speedDuplex.ToString());
                 ps.AddParameter("InterfaceDescription", ifDescription);
@@ -301,8 +301,8 @@ namespace NexusPSProxy
                 ps.AddParameter("AllProperties");
 
                 ps.Invoke();
-                Trace.WriteLine("N1K-PSProxy: SetPortSpeedDuplex returns 0 ");
-                retVal = 0;
+                retVal = ps.HadErrors ? -1 : 0;
+                Trace.WriteLine("N1K-PSProxy: SetPortSpeedDuplex returns " + retVal);
             }
             catch (Exception ex) {
                 Trace.WriteLine("N1K-PSProxy: SetPortSpeedDuplex exception: " + ex.Message.ToString());
@@ -316,7 +316,7 @@ namespace NexusPSProxy
             try {
                 SpeedDuplexValidOut = 0;
 
-                PowerShell ps = PowerShell.Create();
+                using PowerShell ps = PowerShell.Create();
                 ps.AddCommand("Get-NetAdapterAdvancedProperty");
                 ps.AddParameter("InterfaceDescription", ifDescription);
 
@@ -346,7 +346,7 @@ namespace NexusPSProxy
             try {
                 AdvancedPropertyValidOut = 0;
 
-                PowerShell ps = PowerShell.Create();
+                using PowerShell ps = PowerShell.Create();
                 ps.AddCommand("Get-NetAdapterAdvancedProperty");
 
                 Collection<PSObject> coll = ps.Invoke();
@@ -370,7 +370,7 @@ namespace NexusPSProxy
             Trace.WriteLine("N1K-PSProxy: SetPnicPortPodConfig begin " + ifDescription);
 
             try {
-                PowerShell ps = PowerShell.Create();
+                using PowerShell ps = PowerShell.Create();
                 PSObject pNicObject;
                 string netCfgInstanceId;
                 int IsPnicPortFeaturePresent;
@@ -408,7 +408,7 @@ namespace NexusPSProxy
                                + "\" -ExternalPort -VMSwitchExtensionFeature $feature\r\n";
                     ps.AddScript(script);
                     ps.Invoke();
-                    retVal = 0;
+                    retVal = ps.HadErrors ? -1 : 0;
                 }
                 else {
                     // vm switch extension port feature available so update it
@@ -430,7 +430,7 @@ namespace NexusPSProxy
 
                     ps.AddScript(script);
                     ps.Invoke();
-                    retVal = 0;
+                    retVal = ps.HadErrors ? -1 : 0;
 
                 }
                 
@@ -470,7 +470,7 @@ namespace NexusPSProxy
             }
             try {
 
-                PowerShell ps = PowerShell.Create();
+                using PowerShell ps = PowerShell.Create();
                 PSObject vNicObject;
                 string script;
                 PSObject portFeatureObject;
@@ -521,7 +521,7 @@ namespace NexusPSProxy
                 }
 
                 ps.Dispose();
-                retVal = 0;
+                retVal = ps.HadErrors ? -1 : 0;
             }
             catch (Exception ex) {
                 retVal = -1;
@@ -553,7 +553,7 @@ namespace NexusPSProxy
             }
             try {
 
-                PowerShell ps = PowerShell.Create();
+                using PowerShell ps = PowerShell.Create();
                 PSObject vNicObject;
                 string script;
                 PSObject portFeatureObject;
@@ -601,7 +601,7 @@ namespace NexusPSProxy
                 }
 
                 ps.Dispose();
-                retVal = 0;
+                retVal = ps.HadErrors ? -1 : 0;
             }
             catch (Exception ex) {
                 Trace.WriteLine("N1K-PSProxy: SetVnicPortPodConfig exception: " + ex.Message.ToString());
@@ -629,7 +629,7 @@ namespace NexusPSProxy
             try {
 
                 PSObject switchODObject;
-                PowerShell ps = PowerShell.Create();
+                using PowerShell ps = PowerShell.Create();
                 string script;
 
 
@@ -664,7 +664,7 @@ namespace NexusPSProxy
                 }
 
                 ps.Dispose();
-                retVal = 0;
+                retVal = ps.HadErrors ? -1 : 0;
             }
             catch (Exception ex) {
                 retVal = -1;
@@ -707,7 +707,7 @@ namespace NexusPSProxy
             }
             try {
 
-                PowerShell ps = PowerShell.Create();
+                using PowerShell ps = PowerShell.Create();
                 PSObject vNicObject;
                 string script, vmNetworkAdapterGuid;
                 PSObject portFeatureObject;
@@ -771,7 +771,7 @@ namespace NexusPSProxy
                     ps.AddScript(script);
                     ps.Invoke();
                 }
-                retVal = 0;
+                retVal = ps.HadErrors ? -1 : 0;
             }
 
             catch (Exception ex) {

@@ -168,9 +168,18 @@ function Get-FeatureOf($State, [string]$FeatureId, $Where) {
     }
 }
 
+# As on the real host, the port features of a saved VM's adapters can't change until it runs.
+function Test-Changeable($Owner) {
+    if ($Owner.VMState -eq 'Saved') {
+        Write-Error "The virtual machine '$($Owner.VMName)' is saved; its adapters can't change."
+        return $false
+    }
+    [bool]$Owner
+}
+
 function Add-FeatureTo($State, $Feature, $Where) {
     $owner, $key = Find-FeatureOwner $State @Where
-    if ($owner) {
+    if (Test-Changeable $owner) {
         $owner[$key] = @($owner[$key]) + @{
             Id = $Feature.Id; InstanceId = [guid]::NewGuid().ToString(); SettingData = $Feature.SettingData
         }
@@ -180,7 +189,10 @@ function Add-FeatureTo($State, $Feature, $Where) {
 
 function Set-FeatureOf($State, $Feature, $Where) {
     $owner, $key = Find-FeatureOwner $State @Where
-    $stored = if ($owner) { $owner[$key] | Where-Object { $_.InstanceId -eq $Feature.InstanceId } }
+    if (-not (Test-Changeable $owner)) {
+        return
+    }
+    $stored = $owner[$key] | Where-Object { $_.InstanceId -eq $Feature.InstanceId }
     if (-not $stored) {
         Write-Error "Feature instance '$($Feature.InstanceId)' is not applied there."
         return
