@@ -91,8 +91,13 @@ namespace Tests
             CiscoConnection connection = Open();
 
             Assert.Equal(ConnectionState.Connected, connection.ConnectionState);
-            string log = Path.Combine(Path.GetTempPath(), "CiscoProvider", "127.0.0.1:" + port + ".txt");
+            string log = Path.Combine(Path.GetTempPath(), "CiscoProvider", "127.0.0.1_" + port + ".txt");
             Assert.Contains("Created CiscoConnection", File.ReadAllText(log));
+
+            ConnectionParams withPath = Params("secret");
+            withPath.ConnectionString += "/";
+            Assert.Single(Get<CiscoConnection>("Open-Cisco.VSEMConnection", ("ConnectionParams", withPath)));
+            Assert.Contains("Created CiscoConnection", File.ReadAllText(Path.Combine(Path.GetDirectoryName(log), "127.0.0.1_" + port + "_.txt")));
         }
 
         [Fact]

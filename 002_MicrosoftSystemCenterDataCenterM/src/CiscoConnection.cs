@@ -47,14 +47,16 @@ namespace Microsoft.SystemCenter.DataCenterManager.VSEM.Calranex
         }
 
         /// <summary>
-        /// Reads the whole response body as text; the response stream is not disposed here.
+        /// Reads the whole response body as text, then closes the response stream, which releases
+        /// the connection.
         /// </summary>
         public string SendRequest(string resource)
         {
-            Stream stream = GetResource(resource);
-            StreamReader sr = new StreamReader(stream);
-
-            return sr.ReadToEnd();
+            using (Stream stream = GetResource(resource))
+            using (StreamReader sr = new StreamReader(stream))
+            {
+                return sr.ReadToEnd();
+            }
         }
 
         /// <summary>

@@ -54,6 +54,11 @@ namespace Microsoft.SystemCenter.DataCenterManager.VSEM.Calranex
                     clear = clear.Remove(0, 7);
                 }
             }
+            // A port or a path after the host would put a colon or a folder separator in the file name.
+            foreach (char c in new[] { ':', '/', '\\' })
+            {
+                clear = clear.Replace(c, '_');
+            }
             DebugLog.setLogFile(clear + ".txt");
             DebugLog.Log(connection, "Created CiscoConnection");
             // A 401 maps to access denied; every other web failure maps to a general connection

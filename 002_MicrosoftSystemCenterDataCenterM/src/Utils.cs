@@ -65,8 +65,10 @@ namespace Microsoft.SystemCenter.DataCenterManager.VSEM.Calranex
             }
             catch (Exception ex)
             {
-                // Write failures are only reported as verbose output and do not stop the cmdlet.
+                // Write failures are reported as verbose output, then passed on so the cmdlet fails
+                // or stops with its pipeline.
                 c.WriteVerbose("WriteArray Error: " + ex.Message);
+                throw;
             }
         }
 
