@@ -7,7 +7,7 @@ param(
     [uint32]$Mtu = 9014,
     [uint32]$SpeedDuplex = 6,
     [string]$PodData = "pod-config-1",
-    [string]$Dll = "$PSScriptRoot/../001_NexusPSProxy/bin/Debug/net10.0/NexusPSProxy.dll"
+    [string]$Dll = "$PSScriptRoot/../NexusPSProxy/bin/Debug/net10.0/NexusPSProxy.dll"
 )
 
 Add-Type -Path $Dll

@@ -5,7 +5,7 @@ param(
     [int]$Port = $env:SWITCH_API_PORT,
     [string]$User = $env:SWITCH_API_USER,
     [string]$Password = $env:SWITCH_API_PASSWORD,
-    [string]$Module = "$PSScriptRoot/../002_MicrosoftSystemCenterDataCenterM/bin/Debug/net10.0/VSEMProvider.dll",
+    [string]$Module = "$PSScriptRoot/../Microsoft.SystemCenter.DataCenterManager.VSEM.Calranex/bin/Debug/net10.0/VSEMProvider.dll",
     [string]$DataFolder = "$PSScriptRoot/../stubs/SwitchRestApi/data/"
 )
 $ErrorActionPreference = 'Stop'
