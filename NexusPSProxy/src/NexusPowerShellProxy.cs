@@ -159,13 +159,13 @@ namespace NexusPSProxy
         {
 
             using PowerShell ps = PowerShell.Create();
-            string requiredSwitchName = "Calranex Nexus 1000V Series Switch";
+            string requiredExtensionName = "Calranex Nexus 1000V Series Switch";
             string retVal = "";
             string script;
             PSObject obj = null;
 
             script = "Get-VMSwitchExtension -VMSwitchName * -Name \"" +
-                        requiredSwitchName + "\" | Where-Object {$_.Enabled -eq 'True'} ";
+                        requiredExtensionName + "\" | Where-Object {$_.Enabled -eq 'True'} ";
 
             ps.AddScript(script);
 
@@ -374,12 +374,12 @@ namespace NexusPSProxy
                 PSObject pNicObject;
                 string netCfgInstanceId;
                 int IsPnicPortFeaturePresent;
-                string netYoungSwitchName;
+                string n1kSwitchName;
                 string script;
                 string featureId = "3B2ACE0B-5E21-4001-A78E-7DA44BB56D89";
 
-                netYoungSwitchName = this.GetN1kSwitchName();
-                if (netYoungSwitchName == "") {
+                n1kSwitchName = this.GetN1kSwitchName();
+                if (n1kSwitchName == "") {
                     retVal = -1;
                     return;
                 }
@@ -392,7 +392,7 @@ namespace NexusPSProxy
                 // The adapter's InterfaceGuid is stored as NetCfgInstanceId. It is the key that
                 // tells apart the external-port instances of this feature on one switch.
                 netCfgInstanceId = pNicObject.Members["InterfaceGuid"].Value.ToString();
-                IsPnicPortFeaturePresent = IsPnicPortFeatureObjectPresent(featureId, netYoungSwitchName, netCfgInstanceId);
+                IsPnicPortFeaturePresent = IsPnicPortFeatureObjectPresent(featureId, n1kSwitchName, netCfgInstanceId);
                 // An absent instance is built from the system default template and added. An
                 // existing one is found again by NetCfgInstanceId and updated in place.
                 if (IsPnicPortFeaturePresent == 0) {
@@ -404,7 +404,7 @@ namespace NexusPSProxy
                                + "\"\r\n$wmiObj.NetCfgInstanceId  = \""
                                + EscapeScriptString(netCfgInstanceId)
                                + "\"\r\nAdd-VMSwitchExtensionPortFeature -SwitchName \""
-                               + EscapeScriptString(netYoungSwitchName)
+                               + EscapeScriptString(n1kSwitchName)
                                + "\" -ExternalPort -VMSwitchExtensionFeature $feature\r\n";
                     ps.AddScript(script);
                     ps.Invoke();
@@ -415,7 +415,7 @@ namespace NexusPSProxy
                     script = "$feature = Get-VMSwitchExtensionPortFeature -FeatureId "
                               + featureId
                               + " -SwitchName \""
-                              + EscapeScriptString(netYoungSwitchName)
+                              + EscapeScriptString(n1kSwitchName)
                               + "\" -ExternalPort\r\n"
                               + "foreach ($f in $feature) {\r\n"
                               + "   $wmiObj = [wmi]$f.SettingData\r\n"
@@ -423,7 +423,7 @@ namespace NexusPSProxy
                               + "       $wmiObj.PortOpaqueConfigData = \"" + EscapeScriptString(podData) + "\"\r\n"
                               + "       $wmiObj.NetCfgInstanceId  = \"" + EscapeScriptString(netCfgInstanceId) + "\"\r\n"
                               + "       Set-VMSwitchExtensionPortFeature -SwitchName \""
-                              + EscapeScriptString(netYoungSwitchName)
+                              + EscapeScriptString(n1kSwitchName)
                               + "\" -ExternalPort -VMSwitchExtensionFeature $f\r\n"
                               + "   }\r\n"
                               + "}\r\n";
@@ -458,13 +458,13 @@ namespace NexusPSProxy
         {
             string featureId = "CEB88633-7AA3-4B00-A951-9806F6A2E5E8";
             string vmNetworkAdapterGuid;
-            string netYoungSwitchName;
+            string n1kSwitchName;
             Trace.WriteLine("N1K-PSProxy: SetVnicPortPodState begin: ");
 
             // The switch lookup runs outside the try, so an exception from it reaches the COM
             // caller instead of becoming -1.
-            netYoungSwitchName = this.GetN1kSwitchName();
-            if (netYoungSwitchName == "") {
+            n1kSwitchName = this.GetN1kSwitchName();
+            if (n1kSwitchName == "") {
                 retVal = -1;
                 return;
             }
@@ -476,12 +476,11 @@ namespace NexusPSProxy
                 PSObject portFeatureObject;
 
                 vmNetworkAdapterGuid = guid_in;
-                string s2 = "--";
                 // Ids are compared in C# with case-sensitive ==, so the caller's id is normalised
                 // to the adapter Id form. Example: "ab12--cd34" becomes "Microsoft:AB12\CD34".
                 // Only the "--" sequence is replaced.
                 vmNetworkAdapterGuid = vmNetworkAdapterGuid.ToUpper();
-                vmNetworkAdapterGuid = vmNetworkAdapterGuid.Replace(s2, "\\");
+                vmNetworkAdapterGuid = vmNetworkAdapterGuid.Replace("--", "\\");
                 vmNetworkAdapterGuid = "Microsoft:" + vmNetworkAdapterGuid;
 
                 vNicObject = GetVNicObject(vmNetworkAdapterGuid);
@@ -543,11 +542,11 @@ namespace NexusPSProxy
         {
             string featureId = "3B2ACE0B-5E21-4001-A78E-7DA44BB56D89";
             string vmNetworkAdapterGuid;
-            string netYoungSwitchName;
+            string n1kSwitchName;
             Trace.WriteLine("N1K-PSProxy: SetVnicPortPodConfig begin: ");
 
-            netYoungSwitchName = this.GetN1kSwitchName();
-            if (netYoungSwitchName == "") {
+            n1kSwitchName = this.GetN1kSwitchName();
+            if (n1kSwitchName == "") {
                 retVal = -1;
                 return;
             }
@@ -559,9 +558,8 @@ namespace NexusPSProxy
                 PSObject portFeatureObject;
 
                 vmNetworkAdapterGuid = guid_in;
-                string s2 = "--";
                 vmNetworkAdapterGuid = vmNetworkAdapterGuid.ToUpper();
-                vmNetworkAdapterGuid = vmNetworkAdapterGuid.Replace(s2, "\\");
+                vmNetworkAdapterGuid = vmNetworkAdapterGuid.Replace("--", "\\");
                 vmNetworkAdapterGuid = "Microsoft:" + vmNetworkAdapterGuid;
 
                 vNicObject = GetVNicObject(vmNetworkAdapterGuid);
@@ -618,11 +616,11 @@ namespace NexusPSProxy
                                         out int retVal)
         {
             string featureId = "2ABD62F9-0E77-4E4C-B7B0-B2DBAF9B7CBB";
-            string netYoungSwitchName;
+            string n1kSwitchName;
             Trace.WriteLine("N1K-PSProxy: SetSwitchOpaqueData begin: ");
 
-            netYoungSwitchName = this.GetN1kSwitchName();
-            if (netYoungSwitchName == "") {
+            n1kSwitchName = this.GetN1kSwitchName();
+            if (n1kSwitchName == "") {
                 retVal = -1;
                 return;
             }
@@ -633,7 +631,7 @@ namespace NexusPSProxy
                 string script;
 
 
-                switchODObject = GetSwitchODFeatureObject(featureId, netYoungSwitchName);
+                switchODObject = GetSwitchODFeatureObject(featureId, n1kSwitchName);
                 if (switchODObject == null) {
                     // vm switch extension switch feature not available so add it
                     script = "$feature = Get-VMSystemSwitchExtensionSwitchFeature -FeatureId "
@@ -641,7 +639,7 @@ namespace NexusPSProxy
                                + "\r\n$wmiObj = [wmi]$feature.SettingData\r\n$wmiObj.OpaqueData = \""
                                + EscapeScriptString(opaqueData)
                                + "\"\r\nAdd-VMSwitchExtensionSwitchFeature -SwitchName \""
-                               + EscapeScriptString(netYoungSwitchName)
+                               + EscapeScriptString(n1kSwitchName)
                                + "\" -VMSwitchExtensionFeature $feature\r\n";
                     ps.AddScript(script);
                     ps.Invoke();
@@ -652,11 +650,11 @@ namespace NexusPSProxy
                     script = "$feature = Get-VMSwitchExtensionSwitchFeature -FeatureId "
                                + featureId
                                + " -SwitchName \""
-                               + EscapeScriptString(netYoungSwitchName)
+                               + EscapeScriptString(n1kSwitchName)
                                + "\"\r\n$wmiObj = [wmi]$feature.SettingData\r\n$wmiObj.OpaqueData = \""
                                + EscapeScriptString(opaqueData)
                                + "\"\r\nSet-VMSwitchExtensionSwitchFeature -SwitchName \""
-                               + EscapeScriptString(netYoungSwitchName)
+                               + EscapeScriptString(n1kSwitchName)
                                + "\" -VMSwitchExtensionFeature $feature\r\n";
 
                     ps.AddScript(script);
@@ -691,7 +689,7 @@ namespace NexusPSProxy
             string featureId = "952c5004-4465-451c-8cb8-fa9ab382b773";
             Trace.WriteLine("N1K-PSProxy: SetVnicVlanPortProperty begin ");
             retVal = 0;
-            string netYoungSwitchName;
+            string n1kSwitchName;
 
             Trace.WriteLine("SetVnicVlanPortProperty: GUID: " + guid_in);
             Trace.WriteLine("SetVnicVlanPortProperty: OperMode: " + VlanMode + " AccessVLAN: " + AccessVlanId
@@ -700,8 +698,8 @@ namespace NexusPSProxy
                 +" Primary: " + PrimaryVlanId
                 +" Secondary: " + SecondaryVlanId);
 
-            netYoungSwitchName = this.GetN1kSwitchName();
-            if (netYoungSwitchName == "") {
+            n1kSwitchName = this.GetN1kSwitchName();
+            if (n1kSwitchName == "") {
                 retVal = -1;
                 return;
             }
@@ -713,9 +711,8 @@ namespace NexusPSProxy
                 PSObject portFeatureObject;
 
                 vmNetworkAdapterGuid = guid_in;
-                string s2 = "--";
                 vmNetworkAdapterGuid = vmNetworkAdapterGuid.ToUpper();
-                vmNetworkAdapterGuid = vmNetworkAdapterGuid.Replace(s2, "\\");
+                vmNetworkAdapterGuid = vmNetworkAdapterGuid.Replace("--", "\\");
                 vmNetworkAdapterGuid = "Microsoft:" + vmNetworkAdapterGuid;
 
                 vNicObject = GetVNicObject(vmNetworkAdapterGuid);
@@ -745,7 +742,7 @@ namespace NexusPSProxy
                                + SecondaryVlanId
                                + "\"\r\nAdd-VMSwitchExtensionPortFeature -VMNetworkAdapter $vNic -VMSwitchExtensionFeature $feature\r\n";
                     ps.AddScript(script);
-                    PSObject obj = GetSingleObj(ps.Invoke());
+                    GetSingleObj(ps.Invoke());
 
                 }
                 else {
