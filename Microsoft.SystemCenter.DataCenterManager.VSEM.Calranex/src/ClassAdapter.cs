@@ -48,12 +48,12 @@ namespace Microsoft.SystemCenter.DataCenterManager.VSEM.Calranex
                     new VSEMSwitchExtSwitchFeatureConfig
                     {
                         Id = Utils.toGuid(obj.switchExtensionFeatureConfigId),
-                        Name = "Cisco Nexus 1000v opaque data",
-                        WmiClassName = "Cisco_SwitchCustomSettingData",
+                        Name = ProviderConstants.OPDataName,
+                        WmiClassName = ProviderConstants.OPDataWmiClassName,
                         Properties = new PropertyNameValuePair[] {
                             new PropertyNameValuePair {
                                 IsArray = false,
-                                PropertyName = "OpaqueData",
+                                PropertyName = ProviderConstants.OPDataPropertyName,
                                 PropertyValue = obj.opdata,
                                 PropertyType = PropertyType.String
                             }

@@ -29,7 +29,7 @@ namespace Microsoft.SystemCenter.DataCenterManager.VSEM.Calranex
         /// <summary>
         /// Only files named after the current log file and followed by "@" count as rotated copies.
         /// </summary>
-        private static string[] LogFilesInLogDirecotry { get { return Directory.GetFiles(LogDirectory, DefaultLogFileName + "@*"); } }
+        private static string[] LogFilesInLogDirectory { get { return Directory.GetFiles(LogDirectory, DefaultLogFileName + "@*"); } }
 
         /// <summary>
         /// Runs once before first use so later writes never fail on a missing folder.
@@ -55,7 +55,7 @@ namespace Microsoft.SystemCenter.DataCenterManager.VSEM.Calranex
         {
             // The list is read again after each delete, so the loop ends once at most
             // MaxLogFileNumber files remain.
-            for (string[] fileList = LogFilesInLogDirecotry; fileList.Length > MaxLogFileNumber; fileList = LogFilesInLogDirecotry)
+            for (string[] fileList = LogFilesInLogDirectory; fileList.Length > MaxLogFileNumber; fileList = LogFilesInLogDirectory)
             {
                 DeleteOldestFile(LogDirectory, fileList);                
             }

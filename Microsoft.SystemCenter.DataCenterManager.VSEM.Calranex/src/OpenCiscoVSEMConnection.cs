@@ -36,8 +36,7 @@ namespace Microsoft.SystemCenter.DataCenterManager.VSEM.Calranex
             {
                 throw new VSEMAccessDeniedException("Authentication credentialis is not set");
             }
-            CiscoConnection connection = null;
-            connection = new CiscoConnection
+            CiscoConnection connection = new CiscoConnection
             {
                 ConnectionParams = ConnectionParams
             };

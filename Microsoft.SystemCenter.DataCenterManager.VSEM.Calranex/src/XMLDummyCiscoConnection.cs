@@ -15,13 +15,13 @@ namespace Microsoft.SystemCenter.DataCenterManager.VSEM.Calranex
         private const string REQUEST_PREFIX = @"\vsm\";
         private const string REQUEST_SUFFIX = ".url";        
 
-        private static string resourceToFile(string conncitonString, string resource)
+        private static string resourceToFile(string connectionString, string resource)
         {
             // The string is concatenated, not combined, so the connection string must end where
             // the resource begins, and "/" becomes the platform's separator. For example, base
             // "C:\data\" and resource "a/b" give "C:\data\a\b.url" on Windows, and base "/data/"
             // gives "/data/a/b.url" on Linux.
-            return Path.GetFullPath(conncitonString + resource.Replace('/', Path.DirectorySeparatorChar) + REQUEST_SUFFIX);
+            return Path.GetFullPath(connectionString + resource.Replace('/', Path.DirectorySeparatorChar) + REQUEST_SUFFIX);
         }
 
         public override Stream GetResource(string resource)
